@@ -1,0 +1,8 @@
+namespace ScreenRecorder.App.Models;
+
+public enum RecordingSourceType
+{
+    Monitor,
+    Window,
+    Region
+}
