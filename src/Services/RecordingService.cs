@@ -48,9 +48,12 @@ public class RecordingService : IDisposable
             throw new InvalidOperationException("A recording is already in progress.");
 
         Directory.CreateDirectory(settings.OutputFolder);
-        // Names have one-second resolution, so two recordings started in the same second would
-        // target the same file.
-        string outputPath = Path.Combine(settings.OutputFolder, $"Recording_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.mp4");
+        // Names have one-second resolution, so a counter is added when an earlier recording in the
+        // folder already has the name.
+        string name = $"Recording_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}";
+        string outputPath = Path.Combine(settings.OutputFolder, $"{name}.mp4");
+        for (int i = 2; File.Exists(outputPath); i++)
+            outputPath = Path.Combine(settings.OutputFolder, $"{name}_{i}.mp4");
 
         RecorderOptions options = BuildOptions(settings, windowHandle);
         _recorder = Recorder.CreateRecorder(options);

@@ -118,14 +118,18 @@ public partial class MainViewModel : ObservableObject
     [RelayCommand]
     private void RefreshDevices()
     {
+        // The current choices are read before the lists are cleared, because clearing a bound list
+        // empties its selection. A choice whose device is still listed is kept; otherwise the saved
+        // device name is restored, else the first entry, or null when the list is empty.
+        string? monitorName = SelectedMonitor?.DeviceName;
+        string? micName = SelectedMicrophone?.DeviceName;
+        string? speakerName = SelectedSpeaker?.DeviceName;
+
         Monitors.Clear();
         foreach (var monitor in RecordingService.GetDisplays())
             Monitors.Add(monitor);
 
-        // Restores the selection from the saved device names, not from the current selection, so
-        // choices not yet saved revert on refresh. A missing name or device selects the first
-        // entry, or null when the list is empty.
-        SelectedMonitor = FindByDeviceName(Monitors, _settings.SelectedMonitorDeviceName) ?? Monitors.FirstOrDefault();
+        SelectedMonitor = FindByDeviceName(Monitors, monitorName) ?? FindByDeviceName(Monitors, _settings.SelectedMonitorDeviceName) ?? Monitors.FirstOrDefault();
 
         Windows.Clear();
         foreach (var window in RecordingService.GetWindows())
@@ -134,12 +138,12 @@ public partial class MainViewModel : ObservableObject
         Microphones.Clear();
         foreach (var mic in RecordingService.GetMicrophones())
             Microphones.Add(mic);
-        SelectedMicrophone = FindByDeviceName(Microphones, _settings.SelectedMicDeviceName) ?? Microphones.FirstOrDefault();
+        SelectedMicrophone = FindByDeviceName(Microphones, micName) ?? FindByDeviceName(Microphones, _settings.SelectedMicDeviceName) ?? Microphones.FirstOrDefault();
 
         Speakers.Clear();
         foreach (var sp in RecordingService.GetSpeakers())
             Speakers.Add(sp);
-        SelectedSpeaker = FindByDeviceName(Speakers, _settings.SelectedSpeakerDeviceName) ?? Speakers.FirstOrDefault();
+        SelectedSpeaker = FindByDeviceName(Speakers, speakerName) ?? FindByDeviceName(Speakers, _settings.SelectedSpeakerDeviceName) ?? Speakers.FirstOrDefault();
     }
 
     /// <summary>
