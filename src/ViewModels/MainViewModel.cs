@@ -208,6 +208,7 @@ public partial class MainViewModel : ObservableObject
             // Recording state changes only after Start returns. On an exception IsRecording stays
             // false and only the status text reports the error.
             IsRecording = true;
+            StartRecordingCommand.NotifyCanExecuteChanged();
             StatusText = Strings.RecordingInProgress;
             HasLastRecording = false;
             RecordingStarted?.Invoke(this, EventArgs.Empty);

@@ -31,9 +31,14 @@ public class MainViewModelTests
         var completed = new TaskCompletionSource<string>();
         _service.RecordingCompleted += (_, e) => completed.TrySetResult(e.FilePath);
 
+        // The start button follows CanExecuteChanged, so it must be raised once recording begins.
+        bool startReevaluated = false;
+        viewModel.StartRecordingCommand.CanExecuteChanged += (_, _) => startReevaluated = true;
+
         viewModel.StartRecordingCommand.Execute(null);
         Assert.True(viewModel.IsRecording);
         Assert.Equal(Strings.RecordingInProgress, viewModel.StatusText);
+        Assert.True(startReevaluated);
         await Task.Delay(1500);
         viewModel.StopRecording();
         string path = await completed.Task.WaitAsync(TimeSpan.FromSeconds(30));
